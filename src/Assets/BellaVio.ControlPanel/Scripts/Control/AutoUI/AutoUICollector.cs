@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using BellaVio.Extension;
 
 namespace BellaVio.ControlPanel
 {
