@@ -53,7 +53,7 @@ namespace BellaVio.ControlPanel
                     // CallBack Value change event
                     if (!_setup) return;
 
-                    if (SerializedValue != __vOld && onValueChanged != null)
+                    if (SerializedValue != __v && onValueChanged != null)
                     {
                         __vOld = __v;
                         __v = SerializedValue;

@@ -53,7 +53,8 @@ namespace BellaVio.ControlPanel
 
             isStatic = _m.IsStatic;
 
-            _get = () => methodCachedValue;
+            ValueType = _m.ReturnType;
+            _get = p.Length == 0 ? () => _m.Invoke(instance, null) : () => methodCachedValue;
             if ((_m.ReturnType == typeof(void)) && (p.Length == 1))
             {
                 _set = (v) => { methodCachedValue = v; _m.Invoke(instance, new object[] { methodCachedValue }); };

@@ -159,7 +159,7 @@ namespace BellaVio.ControlPanel
             {
                 if (null == instance)
                 {
-                    Debug.LogWarning("There is no binded instance in " + instance.name);
+                    Debug.LogWarning("There is no binded instance in " + bindingInfo.displayPath);
                     return null;
                 }
                 flags |= BindingFlags.Instance;
@@ -178,7 +178,7 @@ namespace BellaVio.ControlPanel
             if (member != null) member = member.Trim();
             if (string.IsNullOrEmpty(member))
             {
-                Debug.LogWarning("There is no binded member in " + instance.name);
+                Debug.LogWarning("There is no binded member in " + (instance?.name ?? bindingInfo.type));
                 return null;
             }
             var memberInfo = GetMemberInfo(member, type, flags);
