@@ -1,4 +1,5 @@
 using BellaVio.ControlPanel;
+using BellaVio.ControlPanel.UnityIOSBridge;
 using UnityEngine;
 using Xunit;
 
@@ -31,4 +32,9 @@ public class ComponentTests
         Assert.True(demo.enabled);
     }
 
+    [Fact]
+    public void GuidedAccessQueryReachesTheNativeSide()
+    {
+        Assert.False(Accessibility.IOSUIAccessibilityIsGuidedAccessEnabled());
+    }
 }
