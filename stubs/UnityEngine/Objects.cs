@@ -91,7 +91,7 @@ namespace UnityEngine
                 && (type.IsDefined(typeof(SerializableAttribute), false) || typeof(Events.UnityEventBase).IsAssignableFrom(type));
         }
 
-        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (; type != null && type != typeof(Object); type = type.BaseType)
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

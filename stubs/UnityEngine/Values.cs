@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization.Metadata;
 
@@ -100,7 +99,7 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        // Unity serializes public and [SerializeField] fields, and no properties
+        // Unity serializes the fields that its serializer keeps, and no properties
         static readonly JsonSerializerOptions options = new JsonSerializerOptions
         {
             TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { FieldsOnly } }
@@ -111,9 +110,8 @@ namespace UnityEngine
         {
             if (info.Kind != JsonTypeInfoKind.Object) return;
             info.Properties.Clear();
-            foreach (var f in info.Type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            foreach (var f in Object.SerializedFields(info.Type))
             {
-                if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
                 var property = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
                 property.Get = f.GetValue;
                 property.Set = f.SetValue;

@@ -43,6 +43,11 @@ public class PanelTests : IDisposable
         return Control(name).GetComponentInChildren<T>();
     }
 
+    static string Title(Transform layout)
+    {
+        return layout.Find("Title").GetComponent<TMP_Text>().text;
+    }
+
     static string[] Names(Transform parent, Func<Transform, string> name)
     {
         return parent.Cast<Transform>().Select(name).ToArray();
@@ -61,12 +66,12 @@ public class PanelTests : IDisposable
         Host.Frame();
 
         Assert.Equal(new[] { "Time", "Space", "Jump", "Space", "Load", "Save", "Group", "Group", "Group", "Group", "Space" }, Names(ui.root, t => t.name));
-        var groups = ui.root.Cast<Transform>().Where(t => t.name == "Group").ToDictionary(t => t.Find("Title").GetComponent<TMP_Text>().text, t => t.Find("Item Content"));
+        var groups = ui.root.Cast<Transform>().Where(t => t.name == "Group").ToDictionary(Title, t => t.Find("Item Content"));
         Assert.Equal(new[] { "Stats", "Audio", "Player.Demo", "Physics" }, groups.Keys);
         Assert.Equal(new[] { "Summary", "Jump" }, Names(groups["Stats"], t => t.name));
-        Assert.Equal(new[] { "Volume" }, Names(groups["Audio"], t => t.Find("Title").GetComponent<TMP_Text>().text));
-        Assert.Equal(new[] { "Count", "speed", "title", "paused", "quality", "position", "tint", "level" }, Names(groups["Player.Demo"], t => t.Find("Title").GetComponent<TMP_Text>().text));
-        Assert.Equal(new[] { "Gravity" }, Names(groups["Physics"], t => t.Find("Title").GetComponent<TMP_Text>().text));
+        Assert.Equal(new[] { "Volume" }, Names(groups["Audio"], Title));
+        Assert.Equal(new[] { "Count", "speed", "title", "paused", "quality", "position", "tint", "level" }, Names(groups["Player.Demo"], Title));
+        Assert.Equal(new[] { "Gravity" }, Names(groups["Physics"], Title));
     }
 
     [Fact]
