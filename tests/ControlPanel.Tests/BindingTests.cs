@@ -54,6 +54,10 @@ public class BindingTests
         Assert.True(demo.gameObject.activeSelf);
         Assert.Equal("Player.SetActive", setActive.UniquePath);
 
+        var lamp = new GameObject("Lamp").AddComponent<Lamp>();
+        RuntimeParameter.Create(Info(lamp, "Say")).Value = "Hi";
+        Assert.Equal("Hi", lamp.said);
+
         var visible = RuntimeParameter.Create(Info(null, "visible", "UnityEngine.Cursor, UnityEngine"));
         visible.Value = "False";
         Assert.False(Cursor.visible);
@@ -69,6 +73,8 @@ public class BindingTests
     {
         Bind("count").Value = "many";
         Assert.Equal(3, demo.count);
+        Bind("level").Value = "Expert";
+        Assert.Equal("Easy", demo.level.ToString());
         Assert.Null(Bind("transform"));
         Assert.Null(RuntimeParameter.Create(Info(null, "x", "NoSuchType")));
         Assert.Null(RuntimeParameter.Create(Info(null, "count")));
@@ -101,9 +107,11 @@ public class BindingTests
         var serializer = new ControlPanelSerializer();
         serializer.AddControl(Bind("count"));
         serializer.AddControl(Bind("position"));
+        serializer.AddControl(Bind("quality"));
         var saved = serializer.GetSetting().controls;
 
         Assert.Equal(new Vector3(1, 2, 3), SimpleParameter.Create(saved[1], null).Value);
+        Assert.Equal(Demo.Quality.Medium, SimpleParameter.Create(saved[2], null).Value);
         int changes = 0;
         var count = SimpleParameter.Create(saved[0], () => changes++);
         var seen = new List<int>();
@@ -114,6 +122,9 @@ public class BindingTests
         }
         Assert.Equal(4, count.Value);
         Assert.Equal(new[] { 1, 1, 2, 3 }, seen);
+
+        saved[0].value = "many";
+        Assert.Equal(0, SimpleParameter.Create(saved[0], null).Value);
     }
 
     [Fact]
@@ -134,4 +145,14 @@ public class BindingTests
         Assert.True(MemberBindingInfoHelper.CanHaveRange(typeof(int)));
         Assert.False(MemberBindingInfoHelper.CanHaveRange(typeof(string)));
     }
+}
+
+// A user's component with an overloaded method and a short
+public class Lamp : MonoBehaviour
+{
+    public short steps;
+    public string said = "";
+
+    public void Say(string text) { said = text; }
+    public void Say(int times) { said = new string('!', times); }
 }

@@ -5,6 +5,7 @@ using BellaVio.ControlPanel;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions.ColorPicker;
 using Xunit;
@@ -63,6 +64,7 @@ public class PanelTests : IDisposable
     public void StartBuildsOnePanelFromBindingsAndAutoUI()
     {
         manager.controls.List.Insert(0, new MemberBindingInfo { type = "", member = "", displayPath = "" });
+        manager.controls.List.Add(new MemberBindingInfo { instance = demo.transform, member = "Find", displayPath = "Audio/Find" });
         Host.Frame();
 
         Assert.Equal(new[] { "Time", "Space", "Jump", "Space", "Load", "Save", "Group", "Group", "Group", "Group", "Space" }, Names(ui.root, t => t.name));
@@ -108,7 +110,15 @@ public class PanelTests : IDisposable
     [Fact]
     public void NumberControlsSetWholeAndRealNumbersAndVectors()
     {
+        // a prefab saved with its unused slider hidden, and a ranged short
+        var prefabs = SceneManager.GetActiveScene().GetRootGameObjects().First(g => g.name == "Prefabs");
+        prefabs.transform.Find("Number").Find("Slider W").gameObject.SetActive(false);
+        var lamp = new GameObject("Lamp").AddComponent<Lamp>();
+        manager.controls.List.Add(new MemberBindingInfo { instance = lamp, member = "steps", displayPath = "steps", range = new Vector2(0, 10) });
         Host.Frame();
+        lamp.steps = 4;
+        Host.Frame();
+        Assert.Equal(4f, In<NumberParameterControl>("steps").sliderX.value);
         Type(In<TMP_InputField>("count"), "5");
         Type(In<TMP_InputField>("gravity"), "1.5");
         Assert.Equal((5, 1.5f), (demo.count, demo.gravity));

@@ -101,7 +101,7 @@ namespace BellaVio.ControlPanel
                     {
                         layout_actions.Add(() =>
                         {
-                            sliderX.value = (float)param.Value;
+                            sliderX.value = Convert.ToSingle(param.Value);
                         });
                     }
                 }
@@ -140,7 +140,7 @@ namespace BellaVio.ControlPanel
             var fields = new TMP_InputField[4] { fieldX, fieldY, fieldZ, fieldW };
             var sliders = new Slider[4] { sliderX, sliderY, sliderZ, sliderW };
 
-            var triggers = this.GetComponentsInChildren<EventTrigger>();
+            var triggers = this.GetComponentsInChildren<EventTrigger>(true);
             for (int i = 0; i < sliders.Length; i++)
             {
                 if (fields[i] == null || sliders[i] == null || triggers[i] == null)

@@ -29,7 +29,8 @@ namespace BellaVio.ControlPanel
                 try
                 {
                     DropDownList ddl = _get() as DropDownList;
-                    ddl.index = ddl.FindIndex((x) => x == s);
+                    int i = ddl.FindIndex((x) => x == s);
+                    ddl.index = 0 <= i ? i : throw new ArgumentException(s);
                 }
                 catch (ArgumentException)
                 {

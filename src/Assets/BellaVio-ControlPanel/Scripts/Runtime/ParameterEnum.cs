@@ -9,11 +9,15 @@ namespace BellaVio.ControlPanel
     {
         class ParameterEnum : SimpleParameter
         {
+            object __value = null;
+
             public ParameterEnum(ControlPanelSerializer.SerializedParameter info, Type obj_type, bool isSerialized, Vector2 range, Action action) : base(info, obj_type, action)
             {
                 IsSerialized = isSerialized;
                 Range = range;
 
+                _get = () => __value;
+                _set = (value) => __value = value;
                 Value = info.value;
             }
 

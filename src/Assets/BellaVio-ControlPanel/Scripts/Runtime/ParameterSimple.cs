@@ -38,6 +38,7 @@ namespace BellaVio.ControlPanel
 
                 _get = () => __value;
                 _set = (value) => __value = value;
+                if (obj_type.IsValueType) __value = Activator.CreateInstance(obj_type);
                 Value = info.value;
 
                 __v = __vOld = SerializedValue;
@@ -73,7 +74,7 @@ namespace BellaVio.ControlPanel
                         _set(v);
                     }
                 }
-                catch (NotSupportedException)
+                catch (Exception)
                 {
                     // there's nothing that can / should be done
                     // if the value is not supported, like a wrongly typed entry

@@ -59,7 +59,7 @@ namespace BellaVio.ControlPanel
             {
                 _set = (v) => { methodCachedValue = v; _m.Invoke(instance, new object[] { methodCachedValue }); };
                 ValueType = p[0].ParameterType;
-                _set(Activator.CreateInstance(ValueType));
+                _set(ValueType == typeof(string) ? string.Empty : Activator.CreateInstance(ValueType));
             }
         }
 

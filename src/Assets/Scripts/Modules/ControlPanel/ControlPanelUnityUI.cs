@@ -184,8 +184,8 @@ namespace BellaVio.ControlPanel
             if (parameter != null)
             {
                 RectTransform val_rt = mf_CreateRt(parameter);
-                mf_SetupParameter(parameter, val_rt, (rt as Transform).Find("Item Content") as RectTransform);
-                success = true;
+                success = val_rt != null;
+                if (success) mf_SetupParameter(parameter, val_rt, (rt as Transform).Find("Item Content") as RectTransform);
             }
             return success;
         }

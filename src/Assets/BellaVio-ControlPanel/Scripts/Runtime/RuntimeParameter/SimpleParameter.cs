@@ -52,6 +52,8 @@ namespace BellaVio.ControlPanel
             foreach (var set in new HashSet<Type>[] { set1, set2, set3 })
                 foreach (Type e in set)
                     if (info.valueType.Equals(e.ToString())) obj_type = e;
+            foreach (var assembly in MemberBindingInfoHelper.assemblies)
+                if (assembly.GetType(info.valueType) is Type t && t.IsEnum) obj_type = t;
 
             if (set1.Contains(obj_type) ||
                 set2.Contains(obj_type) )
