@@ -206,14 +206,14 @@ namespace BellaVio.ControlPanel
         }
 
         private Action<float> SetValue<T>(IParameterizable param, int idx)
-            => delta =>
+            => value =>
             {
                 object val = (T)param.Value;
                 // reflection
                 var fields = GetFields<T>();
                 if (idx >= 0 && idx < fields.Count)
                 {
-                    fields[idx].SetValue(val, delta);
+                    fields[idx].SetValue(val, value);
                     param.Value = val;
                 }
             };

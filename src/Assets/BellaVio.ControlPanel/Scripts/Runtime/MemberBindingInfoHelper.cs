@@ -120,8 +120,8 @@ namespace BellaVio.ControlPanel
 
         public static Type GetType(MemberBindingInfo bindingInfo)
         {
-            var type = GetMemberInfo(bindingInfo);
-            return GetType(type);
+            var memberInfo = GetMemberInfo(bindingInfo);
+            return GetType(memberInfo);
         }
 
         public static Type GetType(MemberInfo info)
@@ -254,9 +254,9 @@ namespace BellaVio.ControlPanel
             if (types == null)
             {
                 types = new List<Type>();
-                types.AddRange(RuntimeParameter.set1);
-                types.AddRange(RuntimeParameter.set2);
-                types.AddRange(RuntimeParameter.set3);
+                types.AddRange(RuntimeParameter.simpleTypes);
+                types.AddRange(RuntimeParameter.jsonTypes);
+                types.AddRange(RuntimeParameter.dropDownTypes);
             }
             return types.Any(t => t == type || t == type.BaseType);
         }

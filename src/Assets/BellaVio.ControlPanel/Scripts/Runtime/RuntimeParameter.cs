@@ -17,9 +17,9 @@ namespace BellaVio.ControlPanel
 
         public string UniquePath { get; protected set; }
 
-        internal static HashSet<Type> set1 = new HashSet<Type>() { typeof(float), typeof(byte), typeof(short), typeof(ushort), typeof(int), typeof(uint), typeof(long), typeof(ulong), typeof(string), typeof(bool), };
-        internal static HashSet<Type> set2 = new HashSet<Type>() { typeof(Vector2), typeof(Vector3), typeof(Vector4), typeof(Color), };
-        internal static HashSet<Type> set3 = new HashSet<Type>() { typeof(Enum), typeof(DropDownList) };
+        internal static HashSet<Type> simpleTypes = new HashSet<Type>() { typeof(float), typeof(byte), typeof(short), typeof(ushort), typeof(int), typeof(uint), typeof(long), typeof(ulong), typeof(string), typeof(bool), };
+        internal static HashSet<Type> jsonTypes = new HashSet<Type>() { typeof(Vector2), typeof(Vector3), typeof(Vector4), typeof(Color), };
+        internal static HashSet<Type> dropDownTypes = new HashSet<Type>() { typeof(Enum), typeof(DropDownList) };
         protected Func<object> _get;
         protected Action<object> _set;
         protected virtual object methodCachedValue { get; set; } = null;
@@ -132,8 +132,8 @@ namespace BellaVio.ControlPanel
                 range = new Vector2(valueRange.min, valueRange.max);
             try
             {
-                if (set1.Contains(obj_type) ||
-                    set2.Contains(obj_type))
+                if (simpleTypes.Contains(obj_type) ||
+                    jsonTypes.Contains(obj_type))
                 {
                     return new ParameterSimple(memberInfo, instance, isSave, range)
                     {
@@ -141,7 +141,7 @@ namespace BellaVio.ControlPanel
                     };
                 }
 
-                if (set3.Contains(obj_type.BaseType))
+                if (dropDownTypes.Contains(obj_type.BaseType))
                 {
                     return new ParameterEnum(memberInfo, instance, isSave, range)
                     {
@@ -149,7 +149,7 @@ namespace BellaVio.ControlPanel
                     };
                 }
 
-                if (set3.Contains(obj_type))
+                if (dropDownTypes.Contains(obj_type))
                 {
                     return new ParameterDropDown(memberInfo, instance, isSave, range)
                     {

@@ -10,7 +10,7 @@ namespace BellaVio.ControlPanel
     {
         class ParameterSimple : RuntimeParameter
         {
-            Action<object> __set;
+            Action<object> setValue;
 
             public ParameterSimple(MemberInfo field, object obj, bool isSerialized, Vector2 range) : base(field, obj, -1)
             {
@@ -18,24 +18,24 @@ namespace BellaVio.ControlPanel
                 IsSerialized = isSerialized;
                 Range = range;
                 Type obj_type = MemberBindingInfoHelper.GetType(field);
-                if (set1.Contains(obj_type)) __set = ___set_simple;
-                else if (obj_type.Equals(typeof(Vector2))) __set = ___set_json<Vector2>;
-                else if (obj_type.Equals(typeof(Vector3))) __set = ___set_json<Vector3>;
-                else if (obj_type.Equals(typeof(Vector4))) __set = ___set_json<Vector4>;
-                else if (obj_type.Equals(typeof(Color))) __set = ___set_json<Color>;
+                if (simpleTypes.Contains(obj_type)) setValue = setSimple;
+                else if (obj_type.Equals(typeof(Vector2))) setValue = setJson<Vector2>;
+                else if (obj_type.Equals(typeof(Vector3))) setValue = setJson<Vector3>;
+                else if (obj_type.Equals(typeof(Vector4))) setValue = setJson<Vector4>;
+                else if (obj_type.Equals(typeof(Color))) setValue = setJson<Color>;
 
-                if (set2.Contains(obj_type)) isJsonSupported = true;
+                if (jsonTypes.Contains(obj_type)) isJsonSupported = true;
             }
 
             public override object Value
             {
                 set
                 {
-                    __set(value);
+                    setValue(value);
                 }
             }
 
-            void ___set_simple(object value)
+            void setSimple(object value)
             {
                 try
                 {
@@ -53,7 +53,7 @@ namespace BellaVio.ControlPanel
                 }
             }
 
-            void ___set_json<T>(object value)
+            void setJson<T>(object value)
             {
                 if (value is string)
                 {

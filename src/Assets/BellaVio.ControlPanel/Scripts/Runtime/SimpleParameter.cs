@@ -16,9 +16,9 @@ namespace BellaVio.ControlPanel
         public string Name { get; set; }
         public string UniquePath { get; protected set; }
 
-        internal static HashSet<Type> set1 = new HashSet<Type>() { typeof(float), typeof(int), typeof(string), typeof(bool), };
-        internal static HashSet<Type> set2 = new HashSet<Type>() { typeof(Vector2), typeof(Vector3), typeof(Vector4), };
-        internal static HashSet<Type> set3 = new HashSet<Type>() { typeof(Enum), };
+        internal static HashSet<Type> simpleTypes = new HashSet<Type>() { typeof(float), typeof(int), typeof(string), typeof(bool), };
+        internal static HashSet<Type> jsonTypes = new HashSet<Type>() { typeof(Vector2), typeof(Vector3), typeof(Vector4), };
+        internal static HashSet<Type> dropDownTypes = new HashSet<Type>() { typeof(Enum), };
         protected Func<object> _get;
         protected Action<object> _set;
 
@@ -49,19 +49,19 @@ namespace BellaVio.ControlPanel
             bool isSave = true;
             Vector2 range = info.range;
 
-            foreach (var set in new HashSet<Type>[] { set1, set2, set3 })
+            foreach (var set in new HashSet<Type>[] { simpleTypes, jsonTypes, dropDownTypes })
                 foreach (Type e in set)
                     if (info.valueType.Equals(e.ToString())) obj_type = e;
             foreach (var assembly in MemberBindingInfoHelper.assemblies)
                 if (assembly.GetType(info.valueType) is Type t && t.IsEnum) obj_type = t;
 
-            if (set1.Contains(obj_type) ||
-                set2.Contains(obj_type) )
+            if (simpleTypes.Contains(obj_type) ||
+                jsonTypes.Contains(obj_type) )
             {
                 return new ParameterSimple(info, obj_type, isSave, range, action);
             }
 
-            if (set3.Contains(obj_type.BaseType))
+            if (dropDownTypes.Contains(obj_type.BaseType))
             {
                 return new ParameterEnum(info, obj_type, isSave, range, action);
             }

@@ -9,15 +9,15 @@ namespace BellaVio.ControlPanel
     {
         class ParameterEnum : SimpleParameter
         {
-            object __value = null;
+            object storedValue = null;
 
             public ParameterEnum(ControlPanelSerializer.SerializedParameter info, Type obj_type, bool isSerialized, Vector2 range, Action action) : base(info, obj_type, action)
             {
                 IsSerialized = isSerialized;
                 Range = range;
 
-                _get = () => __value;
-                _set = (value) => __value = value;
+                _get = () => storedValue;
+                _set = (value) => storedValue = value;
                 Value = info.value;
             }
 

@@ -10,15 +10,15 @@ namespace BellaVio.ControlPanel
     {
         class ParameterSimple : SimpleParameter
         {
-            Action<object> __set;
+            Action<object> setValue;
 
             //this is the real value,
             //it will be calculate after "_value.get" & the type convert
-            object __value = null;
+            object storedValue = null;
 
             //for callback
-            string __v = "";
-            string __vOld = "";
+            string lastSerializedValue = "";
+            string oldSerializedValue = "";
             bool _setup = false;
 
             public ParameterSimple(ControlPanelSerializer.SerializedParameter info, Type obj_type, bool isSerialized, Vector2 range, Action action) : base(info, obj_type, action)
@@ -26,22 +26,22 @@ namespace BellaVio.ControlPanel
                 // Choose a method to set value
                 IsSerialized = isSerialized;
                 Range = range;
-                if (obj_type.Equals(typeof(float))) __set = ___set_simple<float>;
-                else if (obj_type.Equals(typeof(int))) __set = ___set_simple<int>;
-                else if (obj_type.Equals(typeof(bool))) __set = ___set_simple<bool>;
-                else if (obj_type.Equals(typeof(string))) __set = ___set_simple<string>;
-                else if (obj_type.Equals(typeof(Vector2))) __set = ___set_json<Vector2>;
-                else if (obj_type.Equals(typeof(Vector3))) __set = ___set_json<Vector3>;
-                else if (obj_type.Equals(typeof(Vector4))) __set = ___set_json<Vector4>;
+                if (obj_type.Equals(typeof(float))) setValue = setSimple<float>;
+                else if (obj_type.Equals(typeof(int))) setValue = setSimple<int>;
+                else if (obj_type.Equals(typeof(bool))) setValue = setSimple<bool>;
+                else if (obj_type.Equals(typeof(string))) setValue = setSimple<string>;
+                else if (obj_type.Equals(typeof(Vector2))) setValue = setJson<Vector2>;
+                else if (obj_type.Equals(typeof(Vector3))) setValue = setJson<Vector3>;
+                else if (obj_type.Equals(typeof(Vector4))) setValue = setJson<Vector4>;
 
-                if (set2.Contains(obj_type)) isJsonSupported = true;
+                if (jsonTypes.Contains(obj_type)) isJsonSupported = true;
 
-                _get = () => __value;
-                _set = (value) => __value = value;
-                if (obj_type.IsValueType) __value = Activator.CreateInstance(obj_type);
+                _get = () => storedValue;
+                _set = (value) => storedValue = value;
+                if (obj_type.IsValueType) storedValue = Activator.CreateInstance(obj_type);
                 Value = info.value;
 
-                __v = __vOld = SerializedValue;
+                lastSerializedValue = oldSerializedValue = SerializedValue;
                 _setup = true;
             }
 
@@ -49,21 +49,21 @@ namespace BellaVio.ControlPanel
             {
                 set
                 {
-                    __set(value);
+                    setValue(value);
 
                     // CallBack Value change event
                     if (!_setup) return;
 
-                    if (SerializedValue != __v && onValueChanged != null)
+                    if (SerializedValue != lastSerializedValue && onValueChanged != null)
                     {
-                        __vOld = __v;
-                        __v = SerializedValue;
+                        oldSerializedValue = lastSerializedValue;
+                        lastSerializedValue = SerializedValue;
                         onValueChanged();
                     }
                 }
             }
 
-            void ___set_simple<T>(object value)
+            void setSimple<T>(object value)
             {
                 try
                 {
@@ -81,7 +81,7 @@ namespace BellaVio.ControlPanel
                 }
             }
 
-            void ___set_json<T>(object value)
+            void setJson<T>(object value)
             {
                 if (value is string)
                 {

@@ -274,17 +274,17 @@ namespace BellaVio.ControlPanel
         {
             RectTransform rt = null;
             Type type = param.ValueType;
-            List<Type> store_types = new List<Type>();
-            store_types.AddRange(RuntimeParameter.set1);
-            store_types.AddRange(RuntimeParameter.set2);
+            List<Type> number_types = new List<Type>();
+            number_types.AddRange(RuntimeParameter.simpleTypes);
+            number_types.AddRange(RuntimeParameter.jsonTypes);
 
-            store_types.Remove(typeof(string));
-            store_types.Remove(typeof(bool));
-            store_types.Remove(typeof(Color));
+            number_types.Remove(typeof(string));
+            number_types.Remove(typeof(bool));
+            number_types.Remove(typeof(Color));
 
             try
             {
-                if (store_types.Contains(type))
+                if (number_types.Contains(type))
                 {
                     rt = createNumberLayout(param);
                 }
@@ -359,9 +359,9 @@ namespace BellaVio.ControlPanel
             var title = rt.Find("Title");
             if (title != null)
             {
-                var title2 = title.GetComponent<TMP_Text>();
-                if (title2 != null)
-                    title2.text = name;
+                var titleText = title.GetComponent<TMP_Text>();
+                if (titleText != null)
+                    titleText.text = name;
             }
 
             rt.SetParent(layoutParent);
