@@ -196,7 +196,7 @@ namespace BellaVio.ControlPanel
                 = type.GetField(member, bindingFlags) ??
                 (MemberInfo)type.GetProperty(member, bindingFlags) ??
                 GetReadableMethods(type, bindingFlags).Concat(GetWritableMethods(type, bindingFlags)).FirstOrDefault(_m => _m.Name == member) ??
-                (MemberInfo)type.GetMethod(member, bindingFlags);
+                type.GetMethod(member, bindingFlags);
             return info;
         }
 

@@ -48,7 +48,7 @@ namespace BellaVio.ControlPanel
         public bool unfold = false;
         public bool ignoreComboHit = false;
 
-        private TMPro.TextMeshProUGUI[] tmpUIs = null;
+        private TextMeshProUGUI[] tmpUIs = null;
 
         private bool wasCursorVisible = false;
 
@@ -185,7 +185,7 @@ namespace BellaVio.ControlPanel
             {
                 RectTransform val_rt = mf_CreateRt(parameter);
                 success = val_rt != null;
-                if (success) mf_SetupParameter(parameter, val_rt, (rt as Transform).Find("Item Content") as RectTransform);
+                if (success) mf_SetupParameter(parameter, val_rt, rt.Find("Item Content") as RectTransform);
             }
             return success;
         }
@@ -201,7 +201,7 @@ namespace BellaVio.ControlPanel
                 title.text = groupKey;
                 parameter_group_map.Add(groupKey, rt);
             }
-            AddAction(name, action, (rt as Transform).Find("Item Content") as RectTransform);
+            AddAction(name, action, rt.Find("Item Content") as RectTransform);
         }
 
         public void AddAction(string name, Action action)
@@ -258,7 +258,7 @@ namespace BellaVio.ControlPanel
                 title.text = groupKey;
                 parameter_group_map.Add(groupKey, rt);
             }
-            AddInfo(name, infoFunc, (rt as Transform).Find("Item Content") as RectTransform);
+            AddInfo(name, infoFunc, rt.Find("Item Content") as RectTransform);
         }
 
         public void AddSpace()
@@ -429,7 +429,7 @@ namespace BellaVio.ControlPanel
             {
                 int enum_value = Convert.ToInt32(enumEle);
                 int idx = list.Count;
-                list.Add((Convert.ToInt32(enumEle), enumEle.ToString()));
+                list.Add((enum_value, enumEle.ToString()));
                 value_idx_dic.Add(enum_value, idx);
                 idx_value_dic.Add(idx, enum_value);
             }
@@ -476,7 +476,6 @@ namespace BellaVio.ControlPanel
                 List<(int, string)> pair_list = listGetter();
                 foreach (var opt in pair_list)  //NOTE: convert list to drop-down options
                 {
-                    int idx = drop_options.Count;
                     TMP_Dropdown.OptionData drop_option = new TMP_Dropdown.OptionData();
                     drop_option.text = opt.Item2;
                     drop_options.Add(drop_option);
